@@ -43,7 +43,7 @@ public sealed class HeadlessPlatform : Eto.Platform
   static void Execute(Action action)
   {
     try { action(); }
-    catch (Exception ex) { HostUtils.ReportException("UI", ex); }
+    catch (Exception ex) when (ex is not ThreadAbortException) { HostUtils.ReportException("UI", ex); }
   }
 
   static void InvokeOnUI(Action action)

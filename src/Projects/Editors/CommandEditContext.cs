@@ -21,6 +21,41 @@ internal sealed class CommandEditContext : BaseEditContext<Rhino3DCommandEditabl
   private readonly HelpUrlBox _helpUrlBox;
   private readonly bool _unsupported;
 
+  public CommandEditContext(Rhino3DProject project, Rhino3DCommandEditable command) : base(command)
+  {
+    _exclude = new CheckBox { Text = Localization.LocalizeString("Exclude", 16), Checked = command.IsExcluded };
+    _svgSelector = new SVGSelector { Svgs = command.Image };
+    _nameBox = new NameBox(project, command);
+    _kindSelector = new DropDown();
+    _kindSelector.Items.Add(Localization.LocalizeString("Normal", 17), "normal");
+    _kindSelector.Items.Add(Localization.LocalizeString("Hidden", 18), "hidden");
+    _kindSelector.Items.Add(Localization.LocalizeString("Transparent", 21), "transparent");
+    _kindSelector.Items.Add(Localization.LocalizeString("Transparent & Hidden", 22), "transparent&hidden");
+    _kindSelector.SelectedKey = command.Kind switch
+    {
+      Rhino3DCommandKind.Hidden => "hidden",
+      Rhino3DCommandKind.Transparent => "transparent",
+      Rhino3DCommandKind.Transparent | Rhino3DCommandKind.Hidden => "transparent&hidden",
+      _ => "normal"
+    };
+    _helpUrlBox = new HelpUrlBox { Text = command.HelpURL?.Light?.ToString() ?? string.Empty };
+    // Only a code of an executable language can become a command.
+    _unsupported = !(RhinoCode.Languages.TryGetCapabilities(command.LanguageSpec, out var caps) && caps.CanExecute);
+
+    _layout = new TableLayout { Spacing = new Eto.Drawing.Size(4, 4) };
+    _layout.Rows.Add(new TableRow(new Label { Text = Localization.LocalizeString("Icon", 30) }, _svgSelector));
+    _layout.Rows.Add(new TableRow(new Label { Text = Localization.LocalizeString("Name", 32) }, _nameBox));
+    _layout.Rows.Add(new TableRow(new Label { Text = Localization.LocalizeString("Kind", 33) }, _kindSelector));
+    _layout.Rows.Add(new TableRow(new Label { Text = Localization.LocalizeString("Help URL", 34) }, _helpUrlBox));
+    _layout.Rows.Add(new TableRow(null, _exclude));
+
+    _exclude.CheckedChanged += OnExcludeChanged;
+    _nameBox.TextChanged += OnCommandEdited;
+    _kindSelector.SelectedIndexChanged += OnCommandEdited;
+    _helpUrlBox.TextChanged += OnCommandEdited;
+    SetExcludeState();
+  }
+
   /// <inheritdoc />
   public override Control GetWidget() { return _layout; }
 

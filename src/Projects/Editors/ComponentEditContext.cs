@@ -24,6 +24,46 @@ internal sealed class ComponentEditContext : BaseEditContext<Rhino3DComponentEdi
   private readonly DropDown _exposureSelector;
   private readonly bool _unsupported;
 
+  public ComponentEditContext(Rhino3DComponentEditable component, IEnumerable<IScriptArchive> scripts) : base(component)
+  {
+    _exclude = new CheckBox { Text = Localization.LocalizeString("Exclude", 16), Checked = component.ScriptExposure == ScriptExposure.Excluded };
+    _svgSelector = new SVGSelector { Svgs = component.Image };
+    _nameBox = new NameBox(component);
+    _nickNameBox = new NickNameBox(component);
+    _descriptionBox = new DescriptionBox(component);
+    _subcategoryBox = new SubCategoryBox(component, scripts);
+    _exposureSelector = new DropDown();
+    foreach (var key in new[] { "Level1", "Level2", "Level3", "Level4", "Legacy" })
+      _exposureSelector.Items.Add(Localization.LocalizeString(key, 35), key);
+    _exposureSelector.SelectedKey = component.ScriptExposure switch
+    {
+      ScriptExposure.Level2 => "Level2",
+      ScriptExposure.Level3 => "Level3",
+      ScriptExposure.Level4 => "Level4",
+      ScriptExposure.Unrestricted => "Legacy",
+      _ => "Level1"
+    };
+    // Only a code of an executable language can become a component.
+    _unsupported = !(RhinoCode.Languages.TryGetCapabilities(component.LanguageSpec, out var caps) && caps.CanExecute);
+
+    _layout = new TableLayout { Spacing = new Eto.Drawing.Size(4, 4) };
+    _layout.Rows.Add(new TableRow(new Label { Text = Localization.LocalizeString("Icon", 30) }, _svgSelector));
+    _layout.Rows.Add(new TableRow(new Label { Text = Localization.LocalizeString("Name", 32) }, _nameBox));
+    _layout.Rows.Add(new TableRow(new Label { Text = Localization.LocalizeString("Nickname", 36) }, _nickNameBox));
+    _layout.Rows.Add(new TableRow(new Label { Text = Localization.LocalizeString("Description", 37) }, _descriptionBox));
+    _layout.Rows.Add(new TableRow(new Label { Text = Localization.LocalizeString("Sub-category", 38) }, _subcategoryBox));
+    _layout.Rows.Add(new TableRow(new Label { Text = Localization.LocalizeString("Exposure", 39) }, _exposureSelector));
+    _layout.Rows.Add(new TableRow(null, _exclude));
+
+    _exclude.CheckedChanged += OnExcludeChanged;
+    _nameBox.TextChanged += OnCommandEdited;
+    _nickNameBox.TextChanged += OnCommandEdited;
+    _descriptionBox.TextChanged += OnCommandEdited;
+    _subcategoryBox.TextChanged += OnCommandEdited;
+    _exposureSelector.SelectedIndexChanged += OnCommandEdited;
+    SetExcludeState();
+  }
+
   /// <inheritdoc />
   public override Control GetWidget() { return _layout; }
 
