@@ -53,31 +53,41 @@ public sealed class Rhino3DServer
 
   private void Listen()
   {
-    while (true)
+    var pipe = Create();
+    while (pipe is not null)
     {
-      NamedPipeServerStream pipe;
-      lock (_lock)
-      {
-        if (_stopping)
-          return;
-        pipe = _pipe = new NamedPipeServerStream(PipeName, PipeDirection.InOut, 1);
-      }
-
       try
       {
         pipe.WaitForConnection();
+      }
+      catch (ObjectDisposedException)
+      {
+        return;
+      }
+
+      // The next instance listens before this one closes, so a client that comes at once is not lost.
+      var next = Create();
+      try
+      {
         var path = new StreamReader(pipe).ReadLine();
         new StreamWriter(pipe) { AutoFlush = true }.WriteLine(RunScript(path));
       }
-      catch (Exception ex) when (ex is ObjectDisposedException || ex is IOException)
+      catch (IOException)
       {
-        // Stopped, or the client went away before the answer.
+        // The client went away before the answer.
       }
       finally
       {
         pipe.Dispose();
       }
+      pipe = next;
     }
+  }
+
+  private NamedPipeServerStream Create()
+  {
+    lock (_lock)
+      return _pipe = _stopping ? null : new NamedPipeServerStream(PipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
   }
 
   private static string RunScript(string path)
@@ -94,7 +104,8 @@ public sealed class Rhino3DServer
     }
     catch (Exception ex)
     {
-      return $"error: {ex.Message}";
+      // The answer is one line, whatever the message holds.
+      return "error: " + string.Join(" ", ex.Message.Split(['\r', '\n'], StringSplitOptions.RemoveEmptyEntries));
     }
   }
 }

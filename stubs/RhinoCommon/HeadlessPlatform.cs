@@ -75,6 +75,12 @@ public sealed class HeadlessPlatform : Eto.Platform
   static DialogResult ShowDialog(Handler dialog)
   {
     RhinoApp.WriteLine(dialog.Get("Title", typeof(string)) as string ?? dialog.Type.DeclaringType.Name);
+    if (dialog.Get("Widget", typeof(object)) is FileDialog { Filters.Count: > 0 } files)
+    {
+      // Like a desktop dialog, it starts on its first filter; the current one is marked with '*'.
+      if (files.CurrentFilterIndex < 0) files.CurrentFilterIndex = 0;
+      RhinoApp.WriteLine(string.Join(" | ", files.Filters.Select((f, i) => (i == files.CurrentFilterIndex ? "*" : "") + f.Name)));
+    }
     var line = RhinoApp.ReadLine().Trim();
     if (line.Length == 0) return DialogResult.Cancel;
     if (dialog.Type == typeof(SelectFolderDialog.IHandler)) { dialog.Set("Directory", line, typeof(string)); return DialogResult.Ok; }
