@@ -163,8 +163,8 @@ namespace RhinoCodePlatform.Rhino3D
         // Some C++ write ugly members with the name containing a dot, like "Greater_than,_and_assign_(Greater_than_)"
         // and that's a problem. SandCastle tool always converts '.' to '_' and we need to reproduce the same here.
         string rtn = name;
-        // Nested type separators '+' are flattened too, so "A.B+C" becomes "A_B_C".
-        rtn = rtn.Replace(".", "_").Replace("+", "_");
+        // Nested type separators (reflection's '+', Cecil's '/') are flattened too, so "A.B+C" becomes "A_B_C".
+        rtn = rtn.Replace(".", "_").Replace("+", "_").Replace("/", "_");
         if (string.IsNullOrEmpty(memberName))
         {
           rtn = prefix + "_" + rtn;
