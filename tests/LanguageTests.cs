@@ -78,6 +78,9 @@ public sealed class LanguageTests
     Assert.Contains("escape_test", File.ReadAllText(Path.Combine(site, "scriptcontext.py")));
     Assert.Equal([HostFixture.UserScripts, Path.Combine(HostFixture.UserScripts, "lib"), Path.Combine(HostFixture.Root, "abs")], python.Environs.SearchPaths);
     Assert.Equal(1033, python.Runtime.CurrentCulture.LCID);
+    var configs = (PythonLanguageConfigs)python.GetType().GetProperty("Configs").GetValue(python);
+    Assert.Equal(true, configs["python3.enableLSPLogs"]);
+    Assert.Contains("rhinocode", configs.Server.Completion.Modules);
 
     var run = Run(python, "import scriptcontext, ghpythonlib\nb = a * 3\nsc = scriptcontext.id\n", "a", 2, "b", "sc");
     Assert.Equal(6, Convert.ToInt32(run.Outputs["b"]));

@@ -95,6 +95,7 @@ public sealed class PlatformTests
   public void Script_run_is_one_undo_step_and_redraw_is_restored()
   {
     var doc = RhinoDoc.ActiveDoc;
+    var redraws = doc.Views.RedrawCount;
     var script = "import Rhino\nRhino.RhinoDoc.ActiveDoc.Views.RedrawEnabled = False\n";
     RhinoCode.RunScript(new SourceCode(LanguageSpec.Python3, script, new Uri(Path.Combine(HostFixture.Root, "undo step.py"))), new RunContext());
 
@@ -102,6 +103,7 @@ public sealed class PlatformTests
     Assert.Equal("undo step.py", record.Name);
     Assert.False(record.IsOpen);
     Assert.True(doc.Views.RedrawEnabled);
+    Assert.Equal(redraws + 1, doc.Views.RedrawCount);
     Assert.Equal("Perspective", Platform.ActiveDocument.ActiveViewport.Title);
   }
 
