@@ -12,6 +12,7 @@ using Xunit.Abstractions;
 using Xunit.Sdk;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("Tests.ByName", "Tests")]
 
 namespace Tests;
 
@@ -19,7 +20,7 @@ namespace Tests;
 /// Does the host's part once for the run: data, settings and packages in a temporary folder, the host started,
 /// and the plug-in loaded for editing.
 /// </summary>
-public sealed class HostFixture : IDisposable
+public sealed class HostFixture
 {
   public static readonly string Root = Path.Combine(Path.GetTempPath(), "rhino3d-tests-" + Guid.NewGuid().ToString("N"));
   public static readonly string CodeRoot = Path.Combine(Root, "code");
@@ -35,8 +36,13 @@ public sealed class HostFixture : IDisposable
     UserScripts = Path.Combine(user, "scripts");
   }
 
+  static bool s_started;
+
   public HostFixture()
   {
+    if (s_started)
+      return;
+    s_started = true;
     Directory.CreateDirectory(Path.GetDirectoryName(SettingsFile));
     File.WriteAllText(SettingsFile, $"RootPath={CodeRoot}\nCapturePython3ServerLogs=true\n");
     Directory.CreateDirectory(Path.GetDirectoryName(OldFile));
@@ -61,7 +67,6 @@ public sealed class HostFixture : IDisposable
       File.Copy(type.Assembly.Location, Path.Combine(lib, Path.GetFileName(type.Assembly.Location)));
   }
 
-  public void Dispose() => RhinoHost.Close();
 
   /// <summary>What the host printed while <paramref name="action"/> ran.</summary>
   public static string Capture(Action action)
@@ -86,10 +91,20 @@ public sealed class HostFixture : IDisposable
 public sealed class HostCollection : ICollectionFixture<HostFixture> { }
 
 /// <summary>
-/// Runs a class's tests in name order, for tests that see a language load for the first time.
+/// Runs last (collections run in name order): it closes the host.
 /// </summary>
-public sealed class ByName : ITestCaseOrderer
+[CollectionDefinition("shutdown")]
+public sealed class ShutdownCollection : ICollectionFixture<HostFixture> { }
+
+/// <summary>
+/// Runs collections, and a class's tests, in name order: some tests see a language load for the first time,
+/// and the last closes the host.
+/// </summary>
+public sealed class ByName : ITestCaseOrderer, ITestCollectionOrderer
 {
   public IEnumerable<T> OrderTestCases<T>(IEnumerable<T> testCases) where T : ITestCase =>
     testCases.OrderBy(t => t.TestMethod.Method.Name, StringComparer.Ordinal);
+
+  public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections) =>
+    collections.OrderBy(c => c.DisplayName, StringComparer.Ordinal);
 }

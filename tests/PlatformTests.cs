@@ -152,11 +152,25 @@ public sealed class PlatformTests
     Assert.Contains("nope", Ask(bad));
   }
 
-  static string Ask(string path)
+  internal static string Ask(string path, int timeout = 5000)
   {
     using var client = new NamedPipeClientStream(".", $"{Rhino3DPlatform.Instance.Id.Id}-{Process.GetCurrentProcess().Id}", PipeDirection.InOut);
-    client.Connect(5000);
+    client.Connect(timeout);
     new StreamWriter(client) { AutoFlush = true }.WriteLine(path);
     return new StreamReader(client).ReadLine();
+  }
+}
+
+[Collection("shutdown")]
+public sealed class ShutdownTests
+{
+  [Fact]
+  public void Closing_the_host_shuts_python_down_and_stops_the_server()
+  {
+    RhinoCode.Languages.QueryLatest(LanguageSpec.Python3);
+    Assert.True(Python.Runtime.PythonEngine.IsInitialized);
+    RhinoHost.Close();
+    Assert.False(Python.Runtime.PythonEngine.IsInitialized);
+    Assert.Throws<TimeoutException>(() => PlatformTests.Ask("any.py", 300));
   }
 }
