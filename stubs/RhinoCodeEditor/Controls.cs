@@ -24,9 +24,15 @@ public abstract class ValidatedTextBox : TextBox
 
   protected override void OnTextChanged(EventArgs e)
   {
-    try { Validate(); Result = Result.Ok; }
-    catch (Exception ex) { Result = Result.Fail(ex.Message); }
+    Result = Check(Validate);
     base.OnTextChanged(e);
+  }
+
+  /// <summary>Ok when <paramref name="validate"/> returns, else Fail with the message it threw.</summary>
+  internal static Result Check(Action validate)
+  {
+    try { validate(); return Result.Ok; }
+    catch (Exception ex) { return Result.Fail(ex.Message); }
   }
 }
 
@@ -51,8 +57,7 @@ public abstract class ValidatedComboBox : ComboBox
 
   protected override void OnTextChanged(EventArgs e)
   {
-    try { Validate(); Result = Result.Ok; }
-    catch (Exception ex) { Result = Result.Fail(ex.Message); }
+    Result = ValidatedTextBox.Check(Validate);
     base.OnTextChanged(e);
   }
 }

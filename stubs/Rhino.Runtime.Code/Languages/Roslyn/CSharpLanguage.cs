@@ -10,7 +10,6 @@ using Microsoft.CodeAnalysis.CSharp;
 
 using Rhino.Runtime.Code.Editing;
 using Rhino.Runtime.Code.Execution;
-using Rhino.Runtime.Code.Languages.PythonNet;
 
 namespace Rhino.Runtime.Code.Languages.Roslyn;
 
