@@ -20,7 +20,7 @@ public sealed class Rhino3DServer
   private readonly object _lock = new object();
   private Thread _thread;
   private NamedPipeServerStream _pipe;
-  private bool _stopping;
+  private volatile bool _stopping;
   #endregion
 
   public Rhino3DServer(IPlatform platform)
@@ -60,8 +60,9 @@ public sealed class Rhino3DServer
       {
         pipe.WaitForConnection();
       }
-      catch (ObjectDisposedException)
+      catch (Exception ex) when (ex is ObjectDisposedException || _stopping)
       {
+        // Stop disposed the pipe; under Mono the interrupted wait may end with other exceptions too.
         return;
       }
 
