@@ -195,7 +195,7 @@ namespace RhinoCodePlatform.Rhino3D
       {
         await RhinoCode.Languages.WaitStatusCompleteAsync(spec, new RhinoProgressBarLanguageStatusResponder());
         StatusBar.HideProgressMeter();
-      }) ?? Task.CompletedTask;
+      }).Unwrap() ?? Task.CompletedTask;
     }
 
     /// <summary>

@@ -307,8 +307,7 @@ namespace RhinoCodePlatform.Rhino3D
       DirectoryInfo dir = RhinoApp.GetExecutableDirectory();
       path = Path.Combine(dir.FullName, name);
 
-      // Always true after Combine. The file itself is not checked for existence.
-      return path is not null;
+      return File.Exists(path);
     }
 
     #endregion

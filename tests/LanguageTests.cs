@@ -89,7 +89,8 @@ public sealed class LanguageTests
     const string read = "import scriptcontext\nsc = scriptcontext.id\nd = scriptcontext.doc\n";
     run = Run(python, read, "ghdoc", "proxy", "sc", "d");
     Assert.Equal((2, "proxy"), (Convert.ToInt32(run.Outputs["sc"]), run.Outputs["d"]));
-    Assert.Equal(0, Convert.ToInt32(Run(python, read, null, null, "sc").Outputs["sc"]));
+    run = Run(python, read, null, null, "sc", "d");
+    Assert.Equal((1, RhinoDoc.ActiveDoc), (Convert.ToInt32(run.Outputs["sc"]), run.Outputs["d"]));
 
     var code = (CPythonCode)python.CreateCode(read);
     var context = new RunContext();
@@ -98,7 +99,7 @@ public sealed class LanguageTests
     using (code.EnterRunGroup(new GrasshopperGroup()))
       code.Run(context);
     Assert.Equal((2, "group doc"), (Convert.ToInt32(context.Outputs["sc"]), context.Outputs["d"]));
-    Assert.Equal(0, Convert.ToInt32(Run(python, read, null, null, "sc").Outputs["sc"]));
+    Assert.Equal(1, Convert.ToInt32(Run(python, read, null, null, "sc").Outputs["sc"]));
   }
 
   sealed class GrasshopperGroup() : RunGroup("solution"), IGrasshopperRunGroup

@@ -70,8 +70,7 @@ public sealed class PlatformTests
     Assert.Contains("GH_IO.dll", names);
     Assert.Contains("RhinoCodePlatform.Rhino3D.dll", names);
     Assert.True(Platform.TryGetAssemblyPath("RhinoCommon.dll", out var path) && File.Exists(path));
-    Assert.True(Platform.TryGetAssemblyPath("native.so", out path));
-    Assert.Equal(Path.Combine(RhinoApp.GetExecutableDirectory().FullName, "native.so"), path);
+    Assert.False(Platform.TryGetAssemblyPath("native.so", out _));
 
     var printed = HostFixture.Capture(() => { Platform.Write("out|"); Platform.WriteError("err|"); });
     Assert.Equal("out|err|", printed);

@@ -40,8 +40,9 @@ internal static class ResourceSupport
     try
     {
       using var itemStream = s_assembly.GetManifestResourceStream($"{assemblyName}.Languages.Resources.Icons.{name}.png");
-      // The decoded image is copied into a new Bitmap before the stream is closed.
-      return new Bitmap(Image.FromStream(itemStream));
+      // The decoded image is copied into a new Bitmap before it and the stream are closed.
+      using var image = Image.FromStream(itemStream);
+      return new Bitmap(image);
     }
     catch (Exception ex)
     {

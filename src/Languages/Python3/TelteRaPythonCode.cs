@@ -76,10 +76,10 @@ internal sealed class TelteRaPythonCode(ILanguage lang) : CPythonCode(lang, "#! 
   public bool ResetEscapeOnBegin { get; set; } = true;
 
   /// <summary>
-  /// Sets scriptcontext.id to 2 and doc to the supplied ghdoc; the end script sets id to 0 and doc
-  /// to None.
+  /// Sets scriptcontext.id to 2 and doc to the supplied ghdoc; the end script restores id 1 and the
+  /// active Rhino document.
   /// </summary>
   static readonly string s_beginGHContext = "\r\nimport scriptcontext\r\nscriptcontext.id = 2\r\nscriptcontext.doc = ghdoc\r\n";
 
-  static readonly string s_endGHContext = "\r\nscriptcontext.id = 0\r\nscriptcontext.doc = None\r\n";
+  static readonly string s_endGHContext = "\r\nimport Rhino\r\nscriptcontext.id = 1\r\nscriptcontext.doc = Rhino.RhinoDoc.ActiveDoc\r\n";
 }
