@@ -234,7 +234,7 @@ namespace RhinoCodePlatform.Rhino3D
         // Only RhinoCommon.dll is taken from the package, whatever else it ships.
         foreach (var df in NuGetEnvirons.GetPackageLibraries(rmd, TargetRuntime.DotNetFramework).Where(l => l.EndsWith("RhinoCommon.dll")))
         {
-          var lib = (AssemblyEditorLibrary)null;
+          AssemblyEditorLibrary lib = null;
           // A failure building one library is logged and skipped so the rest of the enumeration
           // still yields.
           try
@@ -256,7 +256,7 @@ namespace RhinoCodePlatform.Rhino3D
         // above.
         foreach (var df in NuGetEnvirons.GetPackageLibraries(rmd, TargetRuntime.DotNetFramework).Where(l => l.EndsWith("Grasshopper.dll") || l.EndsWith("GH_IO.dll")).OrderBy(l => l.EndsWith("Grasshopper.dll") ? 0 : (l.EndsWith("GH_IO.dll") ? 1 : int.MaxValue)))
         {
-          var lib = (AssemblyEditorLibrary)null;
+          AssemblyEditorLibrary lib = null;
           try
           {
             var builder = new SandCastleUrlBuilder(new Uri("https://docs.example/api/grasshopper/html/"));

@@ -303,7 +303,6 @@ namespace RhinoCodePlatform.Rhino3D
 
     static bool TryGetNativeAssemblyPath(string name, out string path)
     {
-      path = null;
       DirectoryInfo dir = RhinoApp.GetExecutableDirectory();
       path = Path.Combine(dir.FullName, name);
 

@@ -73,7 +73,7 @@ public sealed class TelteRaPythonHost
       if (o is double)
         pt[index] = (double)o;
       else if (o is int)
-        pt[index] = (double)(int)o;
+        pt[index] = (int)o;
       else
       {
         if (TryConvertToDouble(o, out double val))
