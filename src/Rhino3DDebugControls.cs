@@ -53,7 +53,7 @@ sealed class Rhino3DDebugControls : DebugControls
     int stepIn = go.AddOption(Localization.LocalizeString("StepIn", 546));
     int stepOver = go.AddOption(Localization.LocalizeString("StepOver", 545));
     int stepOut = go.AddOption(Localization.LocalizeString("StepOut", 547));
-    int stopTest = go.AddOption(Localization.LocalizeCommandOptionName("RunToEnd", 12));
+    int runToEnd = go.AddOption(Localization.LocalizeCommandOptionName("RunToEnd", 12));
     int stop = go.AddOption(Localization.LocalizeString("Stop", 548));
 
     // Cancel and other non-option results re-prompt, so the loop only exits with a chosen action.
@@ -79,7 +79,7 @@ sealed class Rhino3DDebugControls : DebugControls
           return DebugAction.StepOver;
         else if (stepOut == index)
           return DebugAction.StepOut;
-        else if (stopTest == index)
+        else if (runToEnd == index)
           return DebugAction.RunToEnd;
         else if (stop == index)
           return DebugAction.Stop;

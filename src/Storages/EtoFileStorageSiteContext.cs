@@ -334,10 +334,10 @@ namespace RhinoCodePlatform.Rhino3D.Storages
       if (dlg.ShowDialog(m_parent) == DialogResult.Ok)
       {
         // Cancelling, an unset folder, or a path that does not convert to a URI all return null.
-        if (dlg.Directory is string pp)
+        if (dlg.Directory is string directory)
         {
-          if (pp.ToUri() is Uri uu)
-            return uu;
+          if (directory.ToUri() is Uri uri)
+            return uri;
         }
       }
       return null;
